@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace MetaTracker {
+	
+	public partial class App : Application {
+	}
+}

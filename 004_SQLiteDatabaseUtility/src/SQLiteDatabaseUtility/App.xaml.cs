@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SQLiteDatabaseUtility
+{
+    public partial class App : Application
+    {
+    }
+}
