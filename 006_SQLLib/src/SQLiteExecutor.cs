@@ -18,7 +18,7 @@ namespace SQLLib
         private string LastCommand = "!help";
 
         public SQLiteExecutor() { LastCommand = "!help"; }
-        public SQLiteExecutor(string connection) { }
+        public SQLiteExecutor(string connection) : this() { bool error; SetConnection(connection, out error); }
 
         // Returns the result of the passed command.
         public string ExecuteCommand(string command, out bool error)
@@ -180,11 +180,13 @@ namespace SQLLib
                 {
                     try
                     {
-                        // A successful close leaves IsConnected and ConnectionIsValid true, so the
-                        // status still reports connected and SQL is sent to the closed connection.
+                        // A successful close clears IsConnected and ConnectionIsValid, so the
+                        // status reports not connected and no SQL is sent to the closed connection.
                         // When nothing was ever connected, Connection is null and the catch below
                         // handles it.
                         Connection.Close();
+                        IsConnected = false;
+                        ConnectionIsValid = false;
                         return "Connection Closed";
                     } catch (Exception)
                     {
