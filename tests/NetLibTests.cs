@@ -1,0 +1,77 @@
+using System;
+using System.Linq;
+using NetLib;
+using Xunit;
+
+namespace Tests
+{
+  public class NetLibTests
+  {
+    private const double Pounds = 2.20462262;
+
+    [Fact]
+    public void OAuthSignatureMatchesThePublishedExample()
+    {
+      string url, parameters;
+      var signature = new OAuthBase().GenerateSignature(new Uri("http://photos.example.net/photos?file=vacation.jpg&size=original"),
+        "dpf43f3p2l4k3l03", "kd94hf93k423kf44", "nnch734d00sl2jdk", "pfkkdhi9sl3r4s00", "GET", "1191242096", "kllo9940pd9333jh", out url, out parameters);
+      Assert.Equal("tR3+Ty81lMeYAr/Fid0kMTYa/WM=", signature);
+      Assert.Equal("http://photos.example.net/photos", url);
+      Assert.Equal("file=vacation.jpg&oauth_consumer_key=dpf43f3p2l4k3l03&oauth_nonce=kllo9940pd9333jh&oauth_signature_method=HMAC-SHA1&oauth_timestamp=1191242096&oauth_token=nnch734d00sl2jdk&oauth_version=1.0&size=original", parameters);
+    }
+
+    [Fact]
+    public void WithingsConfirmsTheUserAndFetchesWeighings()
+    {
+      Assert.True(WithingsFetcher.ConfirmWithingsUserExists(Services.WithingsUser, Services.WithingsKey));
+      Assert.False(WithingsFetcher.ConfirmWithingsUserExists(Services.WithingsUser, "wrong"));
+      Assert.Null(WithingsFetcher.ConfirmWithingsUserExists("999", Services.WithingsKey));
+
+      var results = WithingsFetcher.FetchWithingsResults(Services.WithingsUser, Services.WithingsKey);
+      Assert.Equal(Services.Weights.Select(x => Services.Today.AddDays(x.Item1)), results.Select(x => x.Date));
+      Assert.Equal(Services.Weights.Select(x => Math.Round(x.Item2 * Pounds, 6)), results.Select(x => Math.Round(x.Weight, 6)));
+    }
+
+    [Fact]
+    public void FitbitLinksAndFetchesTheYear()
+    {
+      var credentials = FitbitFetcher.GetRequestCredentials();
+      Assert.Equal("http://api.fitbit.com/oauth/authorize?oauth_token=" + credentials["oauth_token"], credentials["OAuthRequestURL"]);
+      var access = FitbitFetcher.GetAccessTokens(credentials["oauth_token"], credentials["oauth_token_secret"], Services.Verifier(credentials["OAuthRequestURL"]));
+      string token = access[0].Split('=')[1], secret = access[1].Split('=')[1];
+
+      // Weight: every day from the first weighing on, the last weighing carried forward.
+      var weight = FitbitFetcher.FetchWeight(token, secret).ToList();
+      Assert.Equal(16, weight.Count);
+      Assert.Equal(Services.Today.AddDays(-15), weight.First().Date);
+      Assert.Equal(79.0 * Pounds, weight.Single(x => x.Date == Services.Today.AddDays(-2)).Weight, 6);
+      // Food and exercise: the days with calories.
+      var all = Tuple.Create(Services.Today.AddYears(-1), Services.Today);
+      Assert.Equal(Services.Days(Services.Eaten, all.Item1, all.Item2), FitbitFetcher.FetchFoodIntake(token, secret).Select(x => Tuple.Create(x.Date, x.CaloriesEaten)));
+      Assert.Equal(Services.Days(Services.Burned, all.Item1, all.Item2), FitbitFetcher.FetchExercise(token, secret).Select(x => Tuple.Create(x.Date, x.CaloriesBurned)));
+    }
+
+    [Fact]
+    public void FatSecretLinksAndFetchesMonths()
+    {
+      var request = FatSecretFetcher.NewUserRequestToken();
+      Assert.Equal("http://www.fatsecret.com/oauth/authorize?oauth_token=" + request[1], request[0]);
+      var access = FatSecretFetcher.NewUserAccessToken(request[1], request[2], Services.Verifier(request[0])).Split('&');
+      string token = access[0].Split('=')[1], secret = access[1].Split('=')[1];
+
+      var epoch = new DateTime(1970, 1, 1);
+      foreach (var day in new[] { Services.Today, Services.Today.AddDays(-30) })
+      {
+        var first = new DateTime(day.Year, day.Month, 1);
+        var last = first.AddMonths(1).AddDays(-1);
+        var date = day == Services.Today ? null : ((int)(day - epoch).TotalDays).ToString();
+        var weights = date == null ? FatSecretFetcher.WeightGetMonth(token, secret, true) : FatSecretFetcher.WeightGetMonth(token, secret, date, true);
+        Assert.Equal(Services.Days(Services.Weights, first, last).Select(x => Tuple.Create(x.Item1, x.Item2 * Pounds)), weights.Select(x => Tuple.Create(x.Date, x.Weight)));
+        var food = date == null ? FatSecretFetcher.FoodEntriesGetMonth(token, secret, true) : FatSecretFetcher.FoodEntriesGetMonth(token, secret, date, true);
+        Assert.Equal(Services.Days(Services.Eaten, first, last), food.Select(x => Tuple.Create(x.Date, x.CaloriesEaten)));
+        var exercise = date == null ? FatSecretFetcher.ExerciseEntriesGetMonth(token, secret, true) : FatSecretFetcher.ExerciseEntriesGetMonth(token, secret, date, true);
+        Assert.Equal(Services.Days(Services.Burned, first, last), exercise.Select(x => Tuple.Create(x.Date, x.CaloriesBurned)));
+      }
+    }
+  }
+}

@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
+using NetLib;
+using Newtonsoft.Json.Linq;
+using WebServices;
+
+namespace Tests
+{
+  /// <summary>
+  /// Starts the web services' stand-in once, on data dated around today, as this process's HTTP proxy.
+  /// </summary>
+  static class Services
+  {
+    public static readonly DateTime Today = DateTime.Today;
+    public static readonly string WithingsUser = "1001", WithingsKey = "key1001";
+    // Days before today: weighings (kg), calories eaten and burned.
+    public static readonly Tuple<int, double>[] Weights = { Tuple.Create(-15, 80.0), Tuple.Create(-8, 79.0), Tuple.Create(-1, 78.5) };
+    public static readonly Tuple<int, double>[] Eaten = { Tuple.Create(-15, 2500.0), Tuple.Create(-8, 1400.0), Tuple.Create(-8, 1000.0), Tuple.Create(-1, 2300.0) };
+    public static readonly Tuple<int, double>[] Burned = { Tuple.Create(-15, 400.0), Tuple.Create(-8, 500.0), Tuple.Create(-2, 300.0) };
+
+    static Services()
+    {
+      Func<Tuple<int, double>[], string, JArray> entries = (list, name) =>
+        new JArray(list.Select(x => new JObject(new JProperty("date", Today.AddDays(x.Item1).ToString("yyyy-MM-dd")), new JProperty(name, x.Item2))));
+      var data = new JObject(new JProperty("accounts", new JArray(new JObject(
+        new JProperty("withings", new JObject(new JProperty("userid", WithingsUser), new JProperty("publickey", WithingsKey), new JProperty("ispublic", 1))),
+        new JProperty("weights", entries(Weights, "kg")), new JProperty("eaten", entries(Eaten, "calories")), new JProperty("burned", entries(Burned, "calories"))))));
+      var file = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName, "services.json");
+      File.WriteAllText(file, data.ToString());
+      WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", new StandIn(file).Port);
+    }
+
+    /// <summary>
+    /// Opens an authorize page as the user would, and reads the verifier it shows.
+    /// </summary>
+    public static string Verifier(string authorizeUrl)
+    {
+      return Regex.Match(RESTProcessor.HttpGet(authorizeUrl), "id=\"verifier\">([^<]+)<").Groups[1].Value;
+    }
+
+    /// <summary>
+    /// The data's days (summed per day) that fall in [from, to].
+    /// </summary>
+    public static Tuple<DateTime, double>[] Days(Tuple<int, double>[] list, DateTime from, DateTime to)
+    {
+      return list.GroupBy(x => Today.AddDays(x.Item1)).Where(x => x.Key >= from && x.Key <= to)
+        .Select(x => Tuple.Create(x.Key, x.Sum(y => y.Item2))).ToArray();
+    }
+  }
+}
