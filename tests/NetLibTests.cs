@@ -28,7 +28,7 @@ namespace Tests
       Assert.Null(WithingsFetcher.ConfirmWithingsUserExists("999", Services.WithingsKey));
 
       var results = WithingsFetcher.FetchWithingsResults(Services.WithingsUser, Services.WithingsKey);
-      Assert.Equal(Services.Weights.Select(x => Services.Today.AddDays(x.Item1)), results.Select(x => x.Date));
+      Assert.Equal(Services.Weights.Select(x => Services.Start.AddDays(x.Item1)), results.Select(x => x.Date));
       Assert.Equal(Services.Weights.Select(x => Math.Round(x.Item2 * Pounds, 6)), results.Select(x => Math.Round(x.Weight, 6)));
     }
 
@@ -42,9 +42,9 @@ namespace Tests
 
       // Weight: every day from the first weighing on, the last weighing carried forward.
       var weight = FitbitFetcher.FetchWeight(token, secret).ToList();
-      Assert.Equal(16, weight.Count);
-      Assert.Equal(Services.Today.AddDays(-15), weight.First().Date);
-      Assert.Equal(79.0 * Pounds, weight.Single(x => x.Date == Services.Today.AddDays(-2)).Weight, 6);
+      Assert.Equal((Services.Today - Services.Start).Days + 1, weight.Count);
+      Assert.Equal(Services.Start, weight.First().Date);
+      Assert.Equal(79.0 * Pounds, weight.Single(x => x.Date == Services.Start.AddDays(10)).Weight, 6);
       // Food and exercise: the days with calories.
       var all = Tuple.Create(Services.Today.AddYears(-1), Services.Today);
       Assert.Equal(Services.Days(Services.Eaten, all.Item1, all.Item2), FitbitFetcher.FetchFoodIntake(token, secret).Select(x => Tuple.Create(x.Date, x.CaloriesEaten)));

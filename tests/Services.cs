@@ -15,16 +15,18 @@ namespace Tests
   static class Services
   {
     public static readonly DateTime Today = DateTime.Today;
+    // The Sunday three weeks before this week's: the data fills that week and the two after it.
+    public static readonly DateTime Start = Today.AddDays(-(int)Today.DayOfWeek - 21);
     public static readonly string WithingsUser = "1001", WithingsKey = "key1001";
-    // Days before today: weighings (kg), calories eaten and burned.
-    public static readonly Tuple<int, double>[] Weights = { Tuple.Create(-15, 80.0), Tuple.Create(-8, 79.0), Tuple.Create(-1, 78.5) };
-    public static readonly Tuple<int, double>[] Eaten = { Tuple.Create(-15, 2500.0), Tuple.Create(-8, 1400.0), Tuple.Create(-8, 1000.0), Tuple.Create(-1, 2300.0) };
-    public static readonly Tuple<int, double>[] Burned = { Tuple.Create(-15, 400.0), Tuple.Create(-8, 500.0), Tuple.Create(-2, 300.0) };
+    // Days after Start: weighings (kg), calories eaten and burned.
+    public static readonly Tuple<int, double>[] Weights = { Tuple.Create(0, 80.0), Tuple.Create(3, 79.6), Tuple.Create(8, 79.0), Tuple.Create(16, 78.4), Tuple.Create(19, 78.2) };
+    public static readonly Tuple<int, double>[] Eaten = { Tuple.Create(1, 2500.0), Tuple.Create(8, 1400.0), Tuple.Create(8, 1000.0), Tuple.Create(15, 2300.0) };
+    public static readonly Tuple<int, double>[] Burned = { Tuple.Create(2, 400.0), Tuple.Create(9, 500.0), Tuple.Create(20, 300.0) };
 
     static Services()
     {
       Func<Tuple<int, double>[], string, JArray> entries = (list, name) =>
-        new JArray(list.Select(x => new JObject(new JProperty("date", Today.AddDays(x.Item1).ToString("yyyy-MM-dd")), new JProperty(name, x.Item2))));
+        new JArray(list.Select(x => new JObject(new JProperty("date", Start.AddDays(x.Item1).ToString("yyyy-MM-dd")), new JProperty(name, x.Item2))));
       var data = new JObject(new JProperty("accounts", new JArray(new JObject(
         new JProperty("withings", new JObject(new JProperty("userid", WithingsUser), new JProperty("publickey", WithingsKey), new JProperty("ispublic", 1))),
         new JProperty("weights", entries(Weights, "kg")), new JProperty("eaten", entries(Eaten, "calories")), new JProperty("burned", entries(Burned, "calories"))))));
@@ -46,7 +48,7 @@ namespace Tests
     /// </summary>
     public static Tuple<DateTime, double>[] Days(Tuple<int, double>[] list, DateTime from, DateTime to)
     {
-      return list.GroupBy(x => Today.AddDays(x.Item1)).Where(x => x.Key >= from && x.Key <= to)
+      return list.GroupBy(x => Start.AddDays(x.Item1)).Where(x => x.Key >= from && x.Key <= to)
         .Select(x => Tuple.Create(x.Key, x.Sum(y => y.Item2))).ToArray();
     }
   }

@@ -94,7 +94,7 @@ namespace MetaTracker.Model
 			bool error = false;
 			Users = new SQLiteExecutor();
 			Users.ExecuteCommand(string.Format("!CONNECT {0}{1}:{2}",
-				DatabaseFolder, UserDatabaseFile, UserDatabaseKey), ref error);
+				DatabaseFolder, UserDatabaseFile, UserDatabaseKey), out error);
 			if (error) { return error; }
 
 			StringBuilder sb1;
@@ -117,9 +117,9 @@ namespace MetaTracker.Model
 				sb1.AppendLine("  ExerciseService       varchar(50)     DEFAULT( 'None' )");
 				sb1.AppendLine(" );");
 
-				Users.ExecuteCommand(sb1.ToString(), ref error);
+				Users.ExecuteCommand(sb1.ToString(), out error);
 			}
-			Users.ExecuteCommand("!close", ref error);
+			Users.ExecuteCommand("!close", out error);
 
 			SQLiteConnection con = new SQLiteConnection(@"DbLinqProvider=Sqlite; " +
 				String.Format(@"Data Source={0}{1};Password={2};",
@@ -661,9 +661,10 @@ namespace MetaTracker.Model
 			if (WeightData.Count < 1 || forceUpdate || WeightChangeMade)
 			{
 				double now = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalDays;
+				// This month, then the last day of the month before and a day of the month before that.
 				List<FatSecretWeightResults> temp = NetLib.FatSecretFetcher.WeightGetMonth(CurrentUser.FatSecretOauthToken, CurrentUser.FatSecretOauthSecret, true);
-				temp.AddRange(NetLib.FatSecretFetcher.WeightGetMonth(CurrentUser.FatSecretOauthToken, CurrentUser.FatSecretOauthSecret, ((int)(now - 30)).ToString(), true));
-				temp.AddRange(NetLib.FatSecretFetcher.WeightGetMonth(CurrentUser.FatSecretOauthToken, CurrentUser.FatSecretOauthSecret, ((int)(now - 60)).ToString(), true));
+				temp.AddRange(NetLib.FatSecretFetcher.WeightGetMonth(CurrentUser.FatSecretOauthToken, CurrentUser.FatSecretOauthSecret, ((int)(now - DateTime.UtcNow.Day)).ToString(), true));
+				temp.AddRange(NetLib.FatSecretFetcher.WeightGetMonth(CurrentUser.FatSecretOauthToken, CurrentUser.FatSecretOauthSecret, ((int)(now - DateTime.UtcNow.Day - 31)).ToString(), true));
 				WeightData = new ObservableCollection<IWeightResults>(temp);
 				WeightChangeMade = false;
 				return true;
@@ -693,8 +694,8 @@ namespace MetaTracker.Model
 			{
 				double now = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalDays;
 				List<FatSecretFoodEntriesResults> temp = NetLib.FatSecretFetcher.FoodEntriesGetMonth(CurrentUser.FatSecretOauthToken, CurrentUser.FatSecretOauthSecret, true);
-				temp.AddRange(NetLib.FatSecretFetcher.FoodEntriesGetMonth(CurrentUser.FatSecretOauthToken, CurrentUser.FatSecretOauthSecret, ((int)(now - 30)).ToString(), true));
-				temp.AddRange(NetLib.FatSecretFetcher.FoodEntriesGetMonth(CurrentUser.FatSecretOauthToken, CurrentUser.FatSecretOauthSecret, ((int)(now - 60)).ToString(), true));
+				temp.AddRange(NetLib.FatSecretFetcher.FoodEntriesGetMonth(CurrentUser.FatSecretOauthToken, CurrentUser.FatSecretOauthSecret, ((int)(now - DateTime.UtcNow.Day)).ToString(), true));
+				temp.AddRange(NetLib.FatSecretFetcher.FoodEntriesGetMonth(CurrentUser.FatSecretOauthToken, CurrentUser.FatSecretOauthSecret, ((int)(now - DateTime.UtcNow.Day - 31)).ToString(), true));
 				FoodData = new ObservableCollection<IFoodIntakeResults>(temp);
 				FoodChangeMade = false;
 				return true;
@@ -721,8 +722,8 @@ namespace MetaTracker.Model
 			{
 				double now = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalDays;
 				List<FatSecretExerciseEntriesResults> temp = NetLib.FatSecretFetcher.ExerciseEntriesGetMonth(CurrentUser.FatSecretOauthToken, CurrentUser.FatSecretOauthSecret, true);
-				temp.AddRange(NetLib.FatSecretFetcher.ExerciseEntriesGetMonth(CurrentUser.FatSecretOauthToken, CurrentUser.FatSecretOauthSecret, ((int)(now - 30)).ToString(), true));
-				temp.AddRange(NetLib.FatSecretFetcher.ExerciseEntriesGetMonth(CurrentUser.FatSecretOauthToken, CurrentUser.FatSecretOauthSecret, ((int)(now - 60)).ToString(), true));
+				temp.AddRange(NetLib.FatSecretFetcher.ExerciseEntriesGetMonth(CurrentUser.FatSecretOauthToken, CurrentUser.FatSecretOauthSecret, ((int)(now - DateTime.UtcNow.Day)).ToString(), true));
+				temp.AddRange(NetLib.FatSecretFetcher.ExerciseEntriesGetMonth(CurrentUser.FatSecretOauthToken, CurrentUser.FatSecretOauthSecret, ((int)(now - DateTime.UtcNow.Day - 31)).ToString(), true));
 				ExerciseData = new ObservableCollection<IExerciseResults>(temp);
 				ExerciseChangeMade = false;
 				return true;
