@@ -209,6 +209,7 @@ namespace Tests
       Main.WeightService = ServiceEnum.Withings;
       Main.FoodIntakeService = ServiceEnum.FatSecret;
       Main.ExerciseService = ServiceEnum.Fitbit;
+      Assert.EndsWith("\nWithings,\tFatSecret,\tFitbit,\t\n", Query("SELECT WeightService, FoodIntakeService, ExerciseService FROM Users WHERE UserName = 'choices'"));
       LogIn("choices");
       Assert.Equal(new[] { ServiceEnum.Withings, ServiceEnum.FatSecret, ServiceEnum.Fitbit }, new[] { Main.WeightService, Main.FoodIntakeService, Main.ExerciseService });
       Assert.True(Main.UserHasStatistics);
