@@ -162,11 +162,6 @@ namespace WebServices
         .OrderBy(x => x.Key).ToList();
     }
 
-    private static double Calories(JToken account, string kind, DateTime day)
-    {
-      return Entries(account, kind).Where(x => x.Key.Date == day).Sum(x => (double)x.Value["calories"]);
-    }
-
     private static string Number(double value)
     {
       return value.ToString(CultureInfo.InvariantCulture);
@@ -276,13 +271,13 @@ namespace WebServices
     private static string FitbitTimeSeries(JToken account, string resource)
     {
       var rows = new JArray();
-      var weights = Entries(account, "weights");
+      var entries = Entries(account, resource == "body/weight" ? "weights" : resource == "foods/log/caloriesIn" ? "eaten" : "burned");
       for (var day = DateTime.Today.AddYears(-1).AddDays(1); day <= DateTime.Today; day = day.AddDays(1))
       {
         double value;
         if (resource == "body/weight")
         {
-          var weighing = weights.LastOrDefault(x => x.Key.Date <= day);
+          var weighing = entries.LastOrDefault(x => x.Key.Date <= day);
           if (weighing.Value == null)
           {
             continue;
@@ -291,7 +286,7 @@ namespace WebServices
         }
         else
         {
-          value = Calories(account, resource == "foods/log/caloriesIn" ? "eaten" : "burned", day);
+          value = entries.Where(x => x.Key.Date == day).Sum(x => (double)x.Value["calories"]);
         }
         rows.Add(new JObject(new JProperty("dateTime", day.ToString("yyyy-MM-dd")), new JProperty("value", Number(value))));
       }
@@ -309,9 +304,10 @@ namespace WebServices
       var first = new DateTime(given.Year, given.Month, 1);
       var month = new JObject(new JProperty("from_date_int", Number((first - epoch).Days)), new JProperty("to_date_int", Number((first.AddMonths(1).AddDays(-1) - epoch).Days)));
       var days = new JArray();
+      var all = Entries(account, kind);
       for (var day = first; day.Month == first.Month; day = day.AddDays(1))
       {
-        var entries = Entries(account, kind).Where(x => x.Key.Date == day).Select(x => x.Value).ToList();
+        var entries = all.Where(x => x.Key.Date == day).Select(x => x.Value).ToList();
         if (entries.Count > 0)
         {
           days.Add(new JObject(new JProperty("date_int", Number((day - epoch).Days)), kind == "weights"
