@@ -103,7 +103,7 @@ namespace WebServices
           answer = "{\"errors\":[{\"message\":\"" + HttpUtility.JavaScriptStringEncode(e.Message) + "\"}]}";
         }
         var bytes = Encoding.UTF8.GetBytes(answer);
-        var head = string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nContent-Length: {3}\r\nConnection: close\r\n\r\n",
+        var head = string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nContent-Length: {3}\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n",
           status, status == 200 ? "OK" : "Error", answer.StartsWith("<") ? "text/html" : "application/json", bytes.Length);
         stream.Write(Encoding.ASCII.GetBytes(head), 0, head.Length);
         stream.Write(bytes, 0, bytes.Length);
