@@ -136,13 +136,19 @@ namespace Tests
       var fitbit = new RegisterFitbitViewModel();
       fitbit.RequestToken();
       Assert.StartsWith("http://api.fitbit.com/oauth/authorize?oauth_token=", fitbit.URL);
-      Assert.True(Tracker.RegisterFitbit_GetAccessToken(Services.Verifier(fitbit.URL)));
+      var fitbitCode = Services.Verifier(fitbit.URL);
+      Assert.False(Tracker.RegisterFitbit_GetAccessToken("wrong"));
+      Assert.False(Main.HasFitbit);
+      Assert.True(Tracker.RegisterFitbit_GetAccessToken(fitbitCode));
       Assert.True(Main.HasFitbit);
 
       var fatSecret = new RegisterFatSecretViewModel();
       fatSecret.RequestToken();
       Assert.StartsWith("http://www.fatsecret.com/oauth/authorize?oauth_token=", fatSecret.URL);
-      Assert.True(Tracker.RegisterFatSecret_GetAccessToken(Services.Verifier(fatSecret.URL)));
+      var fatSecretCode = Services.Verifier(fatSecret.URL);
+      Assert.False(Tracker.RegisterFatSecret_GetAccessToken("wrong"));
+      Assert.False(Main.HasFatSecret);
+      Assert.True(Tracker.RegisterFatSecret_GetAccessToken(fatSecretCode));
       Assert.True(Main.HasFatSecret);
     }
 

@@ -186,6 +186,10 @@ namespace MetaTracker.Model
 				return false;
 			}
 			var response = NetLib.FatSecretFetcher.NewUserAccessToken(FatSecretOAuthRequestToken, FatSecretOAuthRequestTokenSecret, validation);
+			if (response == null)
+			{
+				return false;
+			}
 			string[] got = response.Split('&');
 			// Get Token			[0]
 			CurrentUser.FatSecretOauthToken = got[0].Split('=')[1];
@@ -211,7 +215,9 @@ namespace MetaTracker.Model
 			{
 				return false;
 			}
-			var response = NetLib.FitbitFetcher.GetAccessTokens(FitbitOAuthRequestToken, FitbitOAuthRequestTokenSecret, validation);
+			string[] response;
+			try { response = NetLib.FitbitFetcher.GetAccessTokens(FitbitOAuthRequestToken, FitbitOAuthRequestTokenSecret, validation); }
+			catch (N.WebException) { return false; }
 			CurrentUser.FitbitOauthToken = response[0].Split('=')[1];
 			CurrentUser.FitibtOauthSecret = response[1].Split('=')[1];
 			udc.SubmitChanges();
