@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using NetLib;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Tests
@@ -33,6 +34,14 @@ namespace Tests
     }
 
     [Fact]
+    public void WithingsListsTheAccountsUsersForTheRightPassword()
+    {
+      var user = WithingsFetcher.FetchWithingsAccountUserList(Services.WithingsEmail.ToUpper(), Services.WithingsPassword).Single();
+      Assert.Equal(new object[] { int.Parse(Services.WithingsUser), Services.WithingsKey }, new object[] { user.id, user.publickey });
+      Assert.Empty(WithingsFetcher.FetchWithingsAccountUserList(Services.WithingsEmail, "wrong"));
+    }
+
+    [Fact]
     public void FitbitLinksAndFetchesTheYear()
     {
       var credentials = FitbitFetcher.GetRequestCredentials();
@@ -45,6 +54,12 @@ namespace Tests
       Assert.Equal((Services.Today - Services.Start).Days + 1, weight.Count);
       Assert.Equal(Services.Start, weight.First().Date);
       Assert.Equal(79.0 * Pounds, weight.Single(x => x.Date == Services.Start.AddDays(10)).Weight, 6);
+      // Body measurements: the last weighing on or before the date, in kg.
+      foreach (var day in new[] { Tuple.Create(10, 79.0), Tuple.Create(16, 78.4) })
+      {
+        var body = JObject.Parse(FitbitFetcher.GetBodyMeasurements(token, secret, Services.Start.AddDays(day.Item1).ToString("yyyy-MM-dd")));
+        Assert.Equal(day.Item2, (double)body["body"]["weight"]);
+      }
       // Food and exercise: the days with calories.
       var all = Tuple.Create(Services.Today.AddYears(-1), Services.Today);
       Assert.Equal(Services.Days(Services.Eaten, all.Item1, all.Item2), FitbitFetcher.FetchFoodIntake(token, secret).Select(x => Tuple.Create(x.Date, x.CaloriesEaten)));

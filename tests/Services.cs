@@ -17,7 +17,7 @@ namespace Tests
     public static readonly DateTime Today = DateTime.Today;
     // The Sunday three weeks before this week's: the data fills that week and the two after it.
     public static readonly DateTime Start = Today.AddDays(-(int)Today.DayOfWeek - 21);
-    public static readonly string WithingsUser = "1001", WithingsKey = "key1001";
+    public static readonly string WithingsUser = "1001", WithingsKey = "key1001", WithingsEmail = "Jane@Example.com", WithingsPassword = "secret";
     // Days after Start: weighings (kg), calories eaten and burned.
     public static readonly Tuple<int, double>[] Weights = { Tuple.Create(0, 80.0), Tuple.Create(3, 79.6), Tuple.Create(8, 79.0), Tuple.Create(16, 78.4), Tuple.Create(19, 78.2) };
     public static readonly Tuple<int, double>[] Eaten = { Tuple.Create(1, 2500.0), Tuple.Create(8, 1400.0), Tuple.Create(8, 1000.0), Tuple.Create(15, 2300.0) };
@@ -28,7 +28,8 @@ namespace Tests
       Func<Tuple<int, double>[], string, JArray> entries = (list, name) =>
         new JArray(list.Select(x => new JObject(new JProperty("date", Start.AddDays(x.Item1).ToString("yyyy-MM-dd")), new JProperty(name, x.Item2))));
       var data = new JObject(new JProperty("accounts", new JArray(new JObject(
-        new JProperty("withings", new JObject(new JProperty("userid", WithingsUser), new JProperty("publickey", WithingsKey), new JProperty("ispublic", 1))),
+        new JProperty("withings", new JObject(new JProperty("userid", WithingsUser), new JProperty("publickey", WithingsKey), new JProperty("ispublic", 1),
+          new JProperty("email", WithingsEmail), new JProperty("password", WithingsPassword))),
         new JProperty("weights", entries(Weights, "kg")), new JProperty("eaten", entries(Eaten, "calories")), new JProperty("burned", entries(Burned, "calories"))))));
       var file = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName, "services.json");
       File.WriteAllText(file, data.ToString());
