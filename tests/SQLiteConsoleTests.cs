@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 using SQLiteDatabaseUtility.ViewModel;
 using SQLLib;
 using Xunit;
@@ -13,6 +15,16 @@ namespace Tests
     private readonly MainViewModel Console = new MainViewModel();
 
     private string File(string name) { return Path.Combine(Folder, name); }
+
+    [DllImport("libc")]
+    private static extern int readlink(string path, byte[] target, int size);
+
+    // Whether this process still holds the file open (Linux: its descriptors in /proc/self/fd).
+    private static bool IsOpen(string file)
+    {
+      var target = new byte[4096];
+      return Directory.GetFiles("/proc/self/fd").Any(x => { int n = readlink(x, target, target.Length); return n > 0 && Encoding.UTF8.GetString(target, 0, n) == file; });
+    }
 
     // Types a command into the prompt and presses Enter, returning what the executor answered.
     private string Run(string command)
@@ -32,6 +44,9 @@ namespace Tests
       Run("INSERT INTO People VALUES (1, 'Ann')");
       Run("INSERT INTO People VALUES (2, 'Bob')");
       Assert.Equal("Id,\tName,\t\n1,\tAnn,\t\n2,\tBob,\t\n", Run("SELECT Id, Name FROM People ORDER BY Id"));
+      // Statements are finalized, so closing really releases the file.
+      Run("!CLOSE");
+      Assert.False(IsOpen(File("a.db")));
     }
 
     [Fact]
@@ -74,6 +89,8 @@ namespace Tests
       Run("!CONNECT " + File("d.db"));
       Run("!RUN " + File("s.sql"));
       Assert.Equal("X,\t\n7,\t\n8,\t\n", Run("SELECT X FROM T"));
+      // The script file is closed once read, so it can be edited again.
+      System.IO.File.WriteAllText(File("s.sql"), "INSERT INTO T VALUES (9);\n");
       Assert.StartsWith("Failed to open script file", Run("!RUN " + File("missing.sql")));
     }
 

@@ -44,10 +44,9 @@ namespace SQLLib
                     // Both flags must be set. Otherwise no SQL runs and the method falls through
                     // to the "Not Fully Implemented" return.
                     if (IsConnected && ConnectionIsValid)
+                    using (SQLiteCommand cmd = new SQLiteCommand(command, Connection))
+                    using (SQLiteDataReader reader = cmd.ExecuteReader())
                     {
-                        
-                        SQLiteCommand cmd = new SQLiteCommand(command, Connection);
-                        SQLiteDataReader reader = cmd.ExecuteReader();
                         StringBuilder ret = new StringBuilder();
 
                         // Display those headers
@@ -173,9 +172,9 @@ namespace SQLLib
                     return DisplayStatus();
                 } else if ((command.Length == 5) && (command.Equals("!exit", StringComparison.CurrentCultureIgnoreCase)))
                 {
-                    // This ends the whole process with exit code 1 and does not close the
-                    // connection first.
-                    Environment.Exit(1);
+                    // This closes the connection and ends the whole process with exit code 0.
+                    if (Connection != null) { Connection.Close(); }
+                    Environment.Exit(0);
                 } else if ((command.Length == 6) && (command.Equals("!close", StringComparison.CurrentCultureIgnoreCase)))
                 {
                     try
@@ -394,22 +393,26 @@ namespace SQLLib
             {
                 try
                 {
-                    StreamReader File = new StreamReader(file);
-                    // Splitting on ';' also breaks any statement that has a semicolon inside a
-                    // string literal.
-                    string[] cmds = File.ReadToEnd().Split(';');
+                    string[] cmds;
+                    using (StreamReader File = new StreamReader(file))
+                    {
+                        // Splitting on ';' also breaks any statement that has a semicolon inside a
+                        // string literal.
+                        cmds = File.ReadToEnd().Split(';');
+                    }
                     foreach (string cmd in cmds)
                     {
                         // Pieces of two characters or fewer, such as the trailing newline after
-                        // the last ';', are skipped. The error flag reflects only the last
-                        // statement that ran, so an earlier failure is overwritten.
+                        // the last ';', are skipped. The error flag is set if any statement failed.
                         if (cmd.Length > 2) // Don't bother with empty or near-empty commands.
                         {
+                            bool failed;
                             // Each statement goes through ExecuteCommand, so it changes
                             // LastCommand, and a piece starting with '!' or "help" is handled as a
                             // command, not as SQL.
-                            ret.Append(ExecuteCommand(cmd, out error));
+                            ret.Append(ExecuteCommand(cmd, out failed));
                             ret.Append("\n");
+                            error |= failed;
                         }
                     }
 
