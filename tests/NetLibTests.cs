@@ -31,6 +31,9 @@ namespace Tests
       var results = WithingsFetcher.FetchWithingsResults(Services.WithingsUser, Services.WithingsKey);
       Assert.Equal(Services.Weights.Select(x => Services.Start.AddDays(x.Item1)), results.Select(x => x.Date));
       Assert.Equal(Services.Weights.Select(x => Math.Round(x.Item2 * Pounds, 6)), results.Select(x => Math.Round(x.Weight, 6)));
+      // A refused key brings an error status and no body; a fat-ratio-only measurement is no weighing.
+      Assert.Empty(WithingsFetcher.FetchWithingsResults(Services.WithingsUser, "wrong"));
+      Assert.Equal(70.0 * Pounds, WithingsFetcher.FetchWithingsResults(Services.FatRatioUser, Services.FatRatioKey).Single().Weight, 6);
     }
 
     [Fact]

@@ -18,6 +18,8 @@ namespace Tests
     // The Sunday three weeks before this week's: the data fills that week and the two after it.
     public static readonly DateTime Start = Today.AddDays(-(int)Today.DayOfWeek - 21);
     public static readonly string WithingsUser = "1001", WithingsKey = "key1001", WithingsEmail = "Jane@Example.com", WithingsPassword = "secret";
+    // A second Withings user, whose scale measured the fat ratio alone on Start and weighed 70 kg the day after.
+    public static readonly string FatRatioUser = "1002", FatRatioKey = "key1002";
     // Days after Start: weighings (kg), calories eaten and burned.
     public static readonly Tuple<int, double>[] Weights = { Tuple.Create(0, 80.0), Tuple.Create(3, 79.6), Tuple.Create(8, 79.0), Tuple.Create(16, 78.4), Tuple.Create(19, 78.2) };
     public static readonly Tuple<int, double>[] Eaten = { Tuple.Create(1, 2500.0), Tuple.Create(8, 1400.0), Tuple.Create(8, 1000.0), Tuple.Create(15, 2300.0) };
@@ -30,7 +32,9 @@ namespace Tests
       var data = new JObject(new JProperty("accounts", new JArray(new JObject(
         new JProperty("withings", new JObject(new JProperty("userid", WithingsUser), new JProperty("publickey", WithingsKey), new JProperty("ispublic", 1),
           new JProperty("email", WithingsEmail), new JProperty("password", WithingsPassword))),
-        new JProperty("weights", entries(Weights, "kg")), new JProperty("eaten", entries(Eaten, "calories")), new JProperty("burned", entries(Burned, "calories"))))));
+        new JProperty("weights", entries(Weights, "kg")), new JProperty("eaten", entries(Eaten, "calories")), new JProperty("burned", entries(Burned, "calories"))),
+        new JObject(new JProperty("withings", new JObject(new JProperty("userid", FatRatioUser), new JProperty("publickey", FatRatioKey))),
+          new JProperty("weights", new JArray(entries(new[] { Tuple.Create(0, 0.2) }, "fatratio")[0], entries(new[] { Tuple.Create(1, 70.0) }, "kg")[0]))))));
       var file = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName, "services.json");
       File.WriteAllText(file, data.ToString());
       WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", new StandIn(file).Port);

@@ -146,6 +146,10 @@ namespace NetLib
       catch (WebException e)
       {
         Debug.WriteLine("### ERROR: " + e.ToString() + " " + e.Response);
+        if (e.Response != null)
+        {
+          e.Response.Close();
+        }
       }
       finally
       {
@@ -193,6 +197,10 @@ namespace NetLib
       catch (WebException e)
       {
         Debug.WriteLine("### ERROR: " + e.ToString() + " " + e.Response);
+        if (e.Response != null)
+        {
+          e.Response.Close();
+        }
       }
       finally
       {

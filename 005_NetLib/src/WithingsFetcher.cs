@@ -86,11 +86,15 @@ namespace NetLib
         new string[] { "action", "userid", "publickey", "devtype" },
         new string[] { "getmeas", userid, publickey, "1", });
       var results = JsonConvert.DeserializeObject<WithingsMeasurmentResult>(resp);
+      if (results.Status != 0)
+        return data;
 
       //only for attrib 0 or 2 (2 means those measurements has been modified by the user, and attrib 0 is a valid measurement)
       foreach (var grp in results.body.measuregrps.Where(y => y.attrib == 0 || y.attrib == 2))
       {
         var weight = grp.measures.SingleOrDefault(x => x.type == 1);
+        if (weight == null) // a group without a weight, e.g. fat ratio only, is no weighing
+          continue;
         var fatRatio = grp.measures.SingleOrDefault(z => z.type == 6);
         var fatMassWeight = grp.measures.SingleOrDefault(w => w.type == 8);
 
@@ -111,7 +115,7 @@ namespace NetLib
     {
       List<WithingsAccountUsers> returnData = new List<WithingsAccountUsers>();
       var hashedPassword = BuildUserHash(email, password);
-      var postData = string.Format("action=getuserslist&email={0}&hash={1}", email, hashedPassword);
+      var postData = string.Format("action=getuserslist&email={0}&hash={1}", HttpUtility.UrlEncode(email), hashedPassword);
       var resp = RESTProcessor.HttpPost("http://wbsapi.withings.net/account?", postData);
       var data = JsonConvert.DeserializeObject<WithingsAccountUserListResult>(resp);
 

@@ -73,7 +73,7 @@ namespace NetLib
      {
        DateTime BigBang = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
        DateTime dt = BigBang.AddSeconds(date);
-       dt = dt + TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
+       dt = dt.ToLocalTime();
        return dt;
      }
   }
