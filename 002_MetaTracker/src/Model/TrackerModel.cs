@@ -95,7 +95,7 @@ namespace MetaTracker.Model
 			Users = new SQLiteExecutor();
 			Users.ExecuteCommand(string.Format("!CONNECT {0}{1}:{2}",
 				DatabaseFolder, UserDatabaseFile, UserDatabaseKey), out error);
-			if (error) { return error; }
+			if (error) { return false; }
 
 			StringBuilder sb1;
 			if (newFile)
@@ -559,12 +559,18 @@ namespace MetaTracker.Model
 			}
 			else if (service == ServiceEnum.FatSecret)
 			{
+				if (WeightService == ServiceEnum.FatSecret) { WeightService = ServiceEnum.None; }
+				if (FoodIntakeService == ServiceEnum.FatSecret) { FoodIntakeService = ServiceEnum.None; }
+				if (ExerciseService == ServiceEnum.FatSecret) { ExerciseService = ServiceEnum.None; }
 				CurrentUser.FatSecretOauthSecret = "";
 				CurrentUser.FatSecretOauthToken = "";
 				udc.SubmitChanges();
 			}
 			else if (service == ServiceEnum.Fitbit)
 			{
+				if (WeightService == ServiceEnum.Fitbit) { WeightService = ServiceEnum.None; }
+				if (FoodIntakeService == ServiceEnum.Fitbit) { FoodIntakeService = ServiceEnum.None; }
+				if (ExerciseService == ServiceEnum.Fitbit) { ExerciseService = ServiceEnum.None; }
 				CurrentUser.FitbitOauthToken = "";
 				CurrentUser.FitibtOauthSecret = "";
 				udc.SubmitChanges();
