@@ -135,7 +135,7 @@ namespace Tests
       NewUser("oauth");
       var fitbit = new RegisterFitbitViewModel();
       fitbit.RequestToken();
-      Assert.StartsWith("http://api.fitbit.com/oauth/authorize?oauth_token=", fitbit.URL);
+      Assert.StartsWith("https://api.fitbit.com/oauth/authorize?oauth_token=", fitbit.URL);
       var fitbitCode = Services.Verifier(fitbit.URL);
       Assert.False(Tracker.RegisterFitbit_GetAccessToken("wrong"));
       Assert.False(Main.HasFitbit);
@@ -144,7 +144,7 @@ namespace Tests
 
       var fatSecret = new RegisterFatSecretViewModel();
       fatSecret.RequestToken();
-      Assert.StartsWith("http://www.fatsecret.com/oauth/authorize?oauth_token=", fatSecret.URL);
+      Assert.StartsWith("https://www.fatsecret.com/oauth/authorize?oauth_token=", fatSecret.URL);
       var fatSecretCode = Services.Verifier(fatSecret.URL);
       Assert.False(Tracker.RegisterFatSecret_GetAccessToken("wrong"));
       Assert.False(Main.HasFatSecret);

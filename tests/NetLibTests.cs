@@ -48,7 +48,7 @@ namespace Tests
     public void FitbitLinksAndFetchesTheYear()
     {
       var credentials = FitbitFetcher.GetRequestCredentials();
-      Assert.Equal("http://api.fitbit.com/oauth/authorize?oauth_token=" + credentials["oauth_token"], credentials["OAuthRequestURL"]);
+      Assert.Equal("https://api.fitbit.com/oauth/authorize?oauth_token=" + credentials["oauth_token"], credentials["OAuthRequestURL"]);
       var access = FitbitFetcher.GetAccessTokens(credentials["oauth_token"], credentials["oauth_token_secret"], Services.Verifier(credentials["OAuthRequestURL"]));
       string token = access[0].Split('=')[1], secret = access[1].Split('=')[1];
 
@@ -73,7 +73,7 @@ namespace Tests
     public void FatSecretLinksAndFetchesMonths()
     {
       var request = FatSecretFetcher.NewUserRequestToken();
-      Assert.Equal("http://www.fatsecret.com/oauth/authorize?oauth_token=" + request[1], request[0]);
+      Assert.Equal("https://www.fatsecret.com/oauth/authorize?oauth_token=" + request[1], request[0]);
       var access = FatSecretFetcher.NewUserAccessToken(request[1], request[2], Services.Verifier(request[0])).Split('&');
       string token = access[0].Split('=')[1], secret = access[1].Split('=')[1];
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Text.RegularExpressions;
 using NetLib;
 using Newtonsoft.Json.Linq;
@@ -37,7 +38,11 @@ namespace Tests
           new JProperty("weights", new JArray(entries(new[] { Tuple.Create(0, 0.2) }, "fatratio")[0], entries(new[] { Tuple.Create(1, 70.0) }, "kg")[0]))))));
       var file = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName, "services.json");
       File.WriteAllText(file, data.ToString());
-      WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", new StandIn(file).Port);
+      var standIn = new StandIn(file);
+      WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", standIn.Port);
+      // The services' https ends at the stand-in: its own certificate is trusted, as a user would install it.
+      ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+        errors == SslPolicyErrors.None || certificate.GetCertHashString() == standIn.Certificate.GetCertHashString();
     }
 
     /// <summary>

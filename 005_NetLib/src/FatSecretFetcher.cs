@@ -11,10 +11,10 @@ namespace NetLib
   /// </summary>
   public static class FatSecretFetcher
   {
-    public const string RequestTokenURL = "http://www.fatsecret.com/oauth/request_token";
-    public const string AccessTokenURL = "http://www.fatsecret.com/oauth/access_token";
-    public const string AuthorizeTokenURL = "http://www.fatsecret.com/oauth/authorize";
-    public const string RestURL = "http://platform.fatsecret.com/rest/server.api";
+    public const string RequestTokenURL = "https://www.fatsecret.com/oauth/request_token";
+    public const string AccessTokenURL = "https://www.fatsecret.com/oauth/access_token";
+    public const string AuthorizeTokenURL = "https://www.fatsecret.com/oauth/authorize";
+    public const string RestURL = "https://platform.fatsecret.com/rest/server.api";
 
     private static OAuthBase Auth = new OAuthBase();
 

@@ -10,9 +10,9 @@ namespace NetLib
 {
   public static class FitbitFetcher
   {
-    public const string RequestTokenURL = "http://api.fitbit.com/oauth/request_token";
-    public const string AccessTokenURL = "http://api.fitbit.com/oauth/access_token";
-    public const string AuthorizeTokenURL = "http://api.fitbit.com/oauth/authorize";
+    public const string RequestTokenURL = "https://api.fitbit.com/oauth/request_token";
+    public const string AccessTokenURL = "https://api.fitbit.com/oauth/access_token";
+    public const string AuthorizeTokenURL = "https://api.fitbit.com/oauth/authorize";
 
     private const string WEIGHT = "body/weight";
     private const string FOOD = "foods/log/caloriesIn";
@@ -137,7 +137,7 @@ namespace NetLib
       string apiVersion = "1";
       string USER_ID = "-";
 
-      var url = string.Format("http://api.fitbit.com/{0}/user/{1}/body/date/{2}.{3}", apiVersion, USER_ID, date, useJSON ? "json" : "xml");
+      var url = string.Format("https://api.fitbit.com/{0}/user/{1}/body/date/{2}.{3}", apiVersion, USER_ID, date, useJSON ? "json" : "xml");
 
       /* JSON REQUEST */
       string parameters = "";
@@ -150,7 +150,7 @@ namespace NetLib
       string apiVersion = "1";
       string USER_ID = "-";
 
-      var url = string.Format("http://api.fitbit.com/{0}/user/{1}/{2}/date/{3}/1y.{4}", apiVersion, USER_ID, resourcePath, "today", useJSON ? "json" : "xml");
+      var url = string.Format("https://api.fitbit.com/{0}/user/{1}/{2}/date/{3}/1y.{4}", apiVersion, USER_ID, resourcePath, "today", useJSON ? "json" : "xml");
 
       var result = SignedRequestGETWithHeader("", url, accessToken, accessTokenSecret);
 

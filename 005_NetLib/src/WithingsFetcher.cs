@@ -45,7 +45,7 @@ namespace NetLib
     public static bool? ConfirmWithingsUserExists(string userid, string publickey)
     {
       var resp = RESTProcessor.HttpPost(
-        "http://wbsapi.withings.net/user?",
+        "https://wbsapi.withings.net/user?",
         new string[] { "action", "userid", "publickey" },
         new string[] { "getbyuserid", userid, publickey, });
       var data = JsonConvert.DeserializeObject<WithingsAccountUserListResult>(resp);
@@ -82,7 +82,7 @@ namespace NetLib
     {
       List<WithingsResult> data = new List<WithingsResult>();
       var resp = RESTProcessor.HttpPost(
-        "http://wbsapi.withings.net/measure?",
+        "https://wbsapi.withings.net/measure?",
         new string[] { "action", "userid", "publickey", "devtype" },
         new string[] { "getmeas", userid, publickey, "1", });
       var results = JsonConvert.DeserializeObject<WithingsMeasurmentResult>(resp);
@@ -116,7 +116,7 @@ namespace NetLib
       List<WithingsAccountUsers> returnData = new List<WithingsAccountUsers>();
       var hashedPassword = BuildUserHash(email, password);
       var postData = string.Format("action=getuserslist&email={0}&hash={1}", HttpUtility.UrlEncode(email), hashedPassword);
-      var resp = RESTProcessor.HttpPost("http://wbsapi.withings.net/account?", postData);
+      var resp = RESTProcessor.HttpPost("https://wbsapi.withings.net/account?", postData);
       var data = JsonConvert.DeserializeObject<WithingsAccountUserListResult>(resp);
 
       if (data.Status != 0)
@@ -147,7 +147,7 @@ namespace NetLib
     /// <returns></returns>
     public static string BuildUserHash(string email, string password)
     {
-      var resp = RESTProcessor.HttpGet("http://wbsapi.withings.net/once?action=get");
+      var resp = RESTProcessor.HttpGet("https://wbsapi.withings.net/once?action=get");
       var data = JsonConvert.DeserializeObject<WithingsOnceResult>(resp);
 
       StringBuilder sb = new StringBuilder();

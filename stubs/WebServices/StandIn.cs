@@ -1,6 +1,7 @@
 // Stand-in for the Withings, Fitbit and FatSecret web services, which can't be reached here.
-// It is an HTTP proxy on 127.0.0.1: requests arrive with the full URL of the real service, and it
-// answers the URLs that NetLib calls from a JSON data file of accounts:
+// It is an HTTP proxy on 127.0.0.1: https requests arrive through a CONNECT tunnel whose TLS ends
+// here, with a self-signed certificate for the services' hosts that it makes at start. It answers
+// the URLs that NetLib calls from a JSON data file of accounts:
 //   {"accounts":[{"withings":{"userid":"1001","publickey":"k","ispublic":1,"email":"a@b.c","password":"pw"},
 //                 "weights":[{"date":"2026-12-01","kg":80.5,"fatratio":0.2,"fatmass":16.1}],
 //                 "eaten":[{"date":"2026-12-01","calories":2100}],"burned":[{"date":"2026-12-01","calories":450}]}]}
@@ -13,13 +14,23 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using Newtonsoft.Json.Linq;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
 
 namespace WebServices
 {
@@ -37,6 +48,11 @@ namespace WebServices
     private readonly HashSet<string> Onces = new HashSet<string>();
 
     public int Port { get { return ((IPEndPoint)Listener.LocalEndpoint).Port; } }
+
+    /// <summary>
+    /// The certificate that the stand-in shows for the services' hosts.
+    /// </summary>
+    public readonly X509Certificate2 Certificate = MakeCertificate("wbsapi.withings.net", "api.fitbit.com", "www.fatsecret.com", "platform.fatsecret.com");
 
     /// <summary>
     /// Starts serving the data file on 127.0.0.1 at the port (0: any free port).
@@ -57,7 +73,8 @@ namespace WebServices
         return;
       }
       var standIn = new StandIn(args[0], args.Length > 1 ? int.Parse(args[1]) : 8080);
-      Console.WriteLine("Proxy for the web services: http://127.0.0.1:{0}/ (Ctrl+C stops it)", standIn.Port);
+      File.WriteAllBytes("standin.cer", standIn.Certificate.Export(X509ContentType.Cert));
+      Console.WriteLine("Proxy for the web services: http://127.0.0.1:{0}/, certificate in standin.cer (Ctrl+C stops it)", standIn.Port);
       Thread.Sleep(Timeout.Infinite);
     }
 
@@ -65,9 +82,20 @@ namespace WebServices
     {
       using (client)
       {
-        var stream = client.GetStream();
+        Stream stream = client.GetStream();
         var reader = new StreamReader(stream, Encoding.ASCII);
         var target = reader.ReadLine().Split(' ')[1];
+        if (!target.StartsWith("http:"))
+        {
+          // CONNECT host:443: answer it, then read the request inside the tunnel's TLS.
+          while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+          stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n"), 0, 39);
+          var tls = new SslStream(stream);
+          tls.AuthenticateAsServer(Certificate);
+          stream = tls;
+          reader = new StreamReader(stream, Encoding.ASCII);
+          target = "https://" + target.Split(':')[0] + reader.ReadLine().Split(' ')[1];
+        }
         var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         for (var line = reader.ReadLine(); !string.IsNullOrEmpty(line); line = reader.ReadLine())
         {
@@ -107,6 +135,34 @@ namespace WebServices
           status, status == 200 ? "OK" : "Error", answer.StartsWith("<") ? "text/html" : "application/json", bytes.Length);
         stream.Write(Encoding.ASCII.GetBytes(head), 0, head.Length);
         stream.Write(bytes, 0, bytes.Length);
+      }
+    }
+
+    /// <summary>
+    /// A self-signed certificate, with its private key, for the host names.
+    /// </summary>
+    private static X509Certificate2 MakeCertificate(params string[] hosts)
+    {
+      var random = new SecureRandom();
+      var keys = new RsaKeyPairGenerator();
+      keys.Init(new KeyGenerationParameters(random, 2048));
+      var pair = keys.GenerateKeyPair();
+      var name = new X509Name("CN=Web services stand-in");
+      var builder = new X509V3CertificateGenerator();
+      builder.SetSerialNumber(BigInteger.ValueOf(DateTime.UtcNow.Ticks));
+      builder.SetIssuerDN(name);
+      builder.SetSubjectDN(name);
+      builder.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+      builder.SetNotAfter(DateTime.UtcNow.AddYears(1));
+      builder.SetPublicKey(pair.Public);
+      builder.AddExtension(X509Extensions.SubjectAlternativeName, false, new GeneralNames(hosts.Select(x => new GeneralName(GeneralName.DnsName, x)).ToArray()));
+      var certificate = builder.Generate(new Asn1SignatureFactory("SHA256WITHRSA", pair.Private, random));
+      var store = new Pkcs12StoreBuilder().Build();
+      store.SetKeyEntry("standin", new AsymmetricKeyEntry(pair.Private), new[] { new X509CertificateEntry(certificate) });
+      using (var pfx = new MemoryStream())
+      {
+        store.Save(pfx, new char[0], random);
+        return new X509Certificate2(pfx.ToArray(), "", X509KeyStorageFlags.Exportable);
       }
     }
 
