@@ -98,7 +98,7 @@ namespace NetLib
         var fatRatio = grp.measures.SingleOrDefault(z => z.type == 6);
         var fatMassWeight = grp.measures.SingleOrDefault(w => w.type == 8);
 
-        data.Add(new WithingsResult(grp.GimmeADateTime(), weight == null ? (double?)null : weight.GimmeAWeightInPounds(), fatRatio == null ? (double?)null : fatRatio.GimmeAFatRatio(), fatMassWeight == null ? (double?)null : fatMassWeight.GimmeAFatMassWeight()));
+        data.Add(new WithingsResult(grp.GimmeADateTime(), weight.GimmeAWeightInPounds(), fatRatio == null ? (double?)null : fatRatio.GimmeAFatRatio(), fatMassWeight == null ? (double?)null : fatMassWeight.GimmeAFatMassWeight()));
       }
 
       return data;
