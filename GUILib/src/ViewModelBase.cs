@@ -8,7 +8,7 @@ namespace GUILib
     {
         private CommandHolder _commandHolder = new CommandHolder();
 
-        #region Property changed suppoert
+        #region Property changed support
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected void InvokePropertyChanged(PropertyChangedEventArgs e)

@@ -25,7 +25,7 @@ namespace NetLib
     {
       string normalizedUrl;
       string normalizedRequestParameters;
-      var signature = Auth.GenerateSignature(new Uri(URL + "?" + parameters), Constants.FATSECRET_COMSUMER_KEY, Constants.FATSECRET_COMSUMER_KEY_SECRET, token, tokenSecret, "GET",
+      var signature = Auth.GenerateSignature(new Uri(URL + "?" + parameters), Constants.FATSECRET_CONSUMER_KEY, Constants.FATSECRET_CONSUMER_KEY_SECRET, token, tokenSecret, "GET",
                                    Auth.GenerateTimeStamp(), Auth.GenerateNonce(),
                                    out normalizedUrl, out normalizedRequestParameters);
 

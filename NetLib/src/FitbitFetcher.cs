@@ -30,7 +30,7 @@ namespace NetLib
     {
       string normalizedUrl;
       string normalizedRequestParameters;
-      var signature = Auth.GenerateSignature(new Uri(URL + parameters), Constants.FITBIT_COMSUMER_KEY, Constants.FITBIT_COMSUMER_KEY_SECRET, token, tokenSecret, "POST",
+      var signature = Auth.GenerateSignature(new Uri(URL + parameters), Constants.FITBIT_CONSUMER_KEY, Constants.FITBIT_CONSUMER_KEY_SECRET, token, tokenSecret, "POST",
                                    Auth.GenerateTimeStamp(), Auth.GenerateNonce(),
                                    out normalizedUrl, out normalizedRequestParameters);
 
@@ -45,7 +45,7 @@ namespace NetLib
     {
       string normalizedUrl;
       string normalizedRequestParameters;
-      var signature = Auth.GenerateSignature(new Uri(URL + parameters), Constants.FITBIT_COMSUMER_KEY, Constants.FITBIT_COMSUMER_KEY_SECRET, token, tokenSecret, "POST",
+      var signature = Auth.GenerateSignature(new Uri(URL + parameters), Constants.FITBIT_CONSUMER_KEY, Constants.FITBIT_CONSUMER_KEY_SECRET, token, tokenSecret, "POST",
                                    Auth.GenerateTimeStamp(), Auth.GenerateNonce(),
                                    out normalizedUrl, out normalizedRequestParameters);
 
@@ -59,7 +59,7 @@ namespace NetLib
     {
       string normalizedUrl;
       string normalizedRequestParameters;
-      var signature = Auth.GenerateSignature(new Uri(URL + "?" + parameters), Constants.FITBIT_COMSUMER_KEY, Constants.FITBIT_COMSUMER_KEY_SECRET, token, tokenSecret, "GET",
+      var signature = Auth.GenerateSignature(new Uri(URL + "?" + parameters), Constants.FITBIT_CONSUMER_KEY, Constants.FITBIT_CONSUMER_KEY_SECRET, token, tokenSecret, "GET",
                                    Auth.GenerateTimeStamp(), Auth.GenerateNonce(),
                                    out normalizedUrl, out normalizedRequestParameters);
 
@@ -72,7 +72,7 @@ namespace NetLib
     {
       string normalizedUrl;
       string normalizedRequestParameters;
-      var signature = Auth.GenerateSignature(new Uri(URL + "?" + parameters), Constants.FITBIT_COMSUMER_KEY, Constants.FITBIT_COMSUMER_KEY_SECRET, token, tokenSecret, "GET",
+      var signature = Auth.GenerateSignature(new Uri(URL + "?" + parameters), Constants.FITBIT_CONSUMER_KEY, Constants.FITBIT_CONSUMER_KEY_SECRET, token, tokenSecret, "GET",
                                    Auth.GenerateTimeStamp(), Auth.GenerateNonce(),
                                    out normalizedUrl, out normalizedRequestParameters);
 

@@ -21,7 +21,7 @@ namespace NetLib
     {
       string normalizedUrl;
       string normalizedRequestParameters;
-      var signature = Auth.GenerateSignature(new Uri(URL + parameters), Constants.WITHINGS_COMSUMER_KEY, Constants.WITHINGS_COMSUMER_KEY_SECRET, token, tokenSecret, "GET",
+      var signature = Auth.GenerateSignature(new Uri(URL + parameters), Constants.WITHINGS_CONSUMER_KEY, Constants.WITHINGS_CONSUMER_KEY_SECRET, token, tokenSecret, "GET",
                                    Auth.GenerateTimeStamp(), Auth.GenerateNonce(),
                                    out normalizedUrl, out normalizedRequestParameters);
 

@@ -394,11 +394,11 @@ namespace SQLLib
                 try
                 {
                     string[] cmds;
-                    using (StreamReader File = new StreamReader(file))
+                    using (StreamReader reader = new StreamReader(file))
                     {
                         // Splitting on ';' also breaks any statement that has a semicolon inside a
                         // string literal.
-                        cmds = File.ReadToEnd().Split(';');
+                        cmds = reader.ReadToEnd().Split(';');
                     }
                     foreach (string cmd in cmds)
                     {

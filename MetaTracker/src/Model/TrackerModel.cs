@@ -172,7 +172,7 @@ namespace MetaTracker.Model
 		}
 		string FatSecretOAuthRequestToken;
 		string FatSecretOAuthRequestTokenSecret;
-		internal string RegisterFatSecret_GetRequetURL()
+		internal string RegisterFatSecret_GetRequestURL()
 		{
 			string[] requestCredentials = NetLib.FatSecretFetcher.NewUserRequestToken();
 			FatSecretOAuthRequestToken = requestCredentials[1];
@@ -201,7 +201,7 @@ namespace MetaTracker.Model
 		}
 		string FitbitOAuthRequestToken;
 		string FitbitOAuthRequestTokenSecret;
-		internal string RegisterFitbit_GetRequetURL()
+		internal string RegisterFitbit_GetRequestURL()
 		{
 			Dictionary<string, string> userCredentials = NetLib.FitbitFetcher.GetRequestCredentials();
 			FitbitOAuthRequestToken = userCredentials["oauth_token"];

@@ -22,9 +22,9 @@ namespace MetaTracker.View {
         void RegisterButton_Click(object sender, RoutedEventArgs e) {
             // Both boxes go in as SecureStrings. The window closes only when Register returns
             // true, so a failed attempt leaves it open for another try.
-            var r = (this.DataContext as AddUserViewModel).Register(PasswordBox1.SecurePassword, PasswordBox2.SecurePassword);
+            var registered = (this.DataContext as AddUserViewModel).Register(PasswordBox1.SecurePassword, PasswordBox2.SecurePassword);
 
-            if (r) {
+            if (registered) {
                 MessageBox.Show(string.Format("User {0} has been registered", (this.DataContext as AddUserViewModel).NewUserName), "Success!", MessageBoxButton.OK);
                 this.Close();
             }

@@ -19,9 +19,9 @@ namespace MetaTracker.View
             // that case.
             if ((this.DataContext == null) || !(this.DataContext is ViewModel.RegisterFatSecretViewModel))
             {
-                ViewModel.RegisterFatSecretViewModel win = new ViewModel.RegisterFatSecretViewModel();
-                win.RequestClose += new EventHandler<GUILib.DialogResultsEventArgs>((sender, args) => this.Close());
-                this.DataContext = win;
+                ViewModel.RegisterFatSecretViewModel viewModel = new ViewModel.RegisterFatSecretViewModel();
+                viewModel.RequestClose += new EventHandler<GUILib.DialogResultsEventArgs>((sender, args) => this.Close());
+                this.DataContext = viewModel;
             }
 
             (this.DataContext as ViewModel.RegisterFatSecretViewModel).PropertyChanged += new PropertyChangedEventHandler(RegisterFatSecretView_PropertyChanged);

@@ -5,7 +5,7 @@ using MetaTracker.ViewModel;
 
 namespace MetaTracker.View {
     /// <summary>
-    /// Interaction logic for RegisterFatSecretView.xaml
+    /// Interaction logic for RegisterFitbitView.xaml
     /// </summary>
     public partial class RegisterFitbitView : Window {
         public RegisterFitbitView() {
@@ -14,9 +14,9 @@ namespace MetaTracker.View {
             // A view model supplied by XAML is kept. Only one created here gets RequestClose wired
             // to close the window.
             if ((this.DataContext == null) || !(this.DataContext is RegisterFitbitViewModel)) {
-                var z = new RegisterFitbitViewModel();
-                z.RequestClose += (sender, args) => this.Close();
-                this.DataContext = z;
+                var viewModel = new RegisterFitbitViewModel();
+                viewModel.RequestClose += (sender, args) => this.Close();
+                this.DataContext = viewModel;
             }
 
             // attach a trigger when the URL is populated on the ViewModel
@@ -30,7 +30,7 @@ namespace MetaTracker.View {
         /// </summary>
         void RegisterFitbitView_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
             if (e.PropertyName == "URL") {
-                FatSecretBrowser.Source = new Uri((this.DataContext as RegisterFitbitViewModel).URL);
+                FitbitBrowser.Source = new Uri((this.DataContext as RegisterFitbitViewModel).URL);
             }
         }
 
@@ -38,7 +38,7 @@ namespace MetaTracker.View {
         /// The URL handler is already attached, so a URL set during RequestToken reaches the
         /// browser.
         /// </summary>
-        private void FatSecretRegistrationWindow_Loaded(object sender, RoutedEventArgs e) {
+        private void FitbitRegistrationWindow_Loaded(object sender, RoutedEventArgs e) {
             (this.DataContext as RegisterFitbitViewModel).RequestToken();
         }
     }

@@ -12,9 +12,9 @@ namespace MetaTracker.View {
             // A view model supplied by XAML is kept. Only one created here gets RequestClose wired
             // to close the window.
             if ((this.DataContext == null) || !(this.DataContext is RegisterWithingsViewModel)) {
-                var z = new RegisterWithingsViewModel();
-                z.RequestClose += (sender, args) => this.Close();
-                this.DataContext = z;
+                var viewModel = new RegisterWithingsViewModel();
+                viewModel.RequestClose += (sender, args) => this.Close();
+                this.DataContext = viewModel;
             }
         }
     }

@@ -42,7 +42,7 @@ namespace MetaTracker.ViewModel
 
         public void RequestToken()
         {
-            URL = tracker.RegisterFatSecret_GetRequetURL();
+            URL = tracker.RegisterFatSecret_GetRequestURL();
         }
     }
 }

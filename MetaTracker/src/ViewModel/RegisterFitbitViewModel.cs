@@ -57,7 +57,7 @@ namespace MetaTracker.ViewModel
 
         public void RequestToken()
         {
-            URL = tracker.RegisterFitbit_GetRequetURL();
+            URL = tracker.RegisterFitbit_GetRequestURL();
         }
     }
 }

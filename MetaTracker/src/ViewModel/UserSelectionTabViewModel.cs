@@ -81,10 +81,10 @@ namespace MetaTracker.ViewModel {
         /// </summary>
         private void DoAddNewUserCommand(object parameter) {
             
-            AddUserWindow d = new AddUserWindow();
+            AddUserWindow addUserWindow = new AddUserWindow();
             
-            d.ShowDialog();
-            d.Close();
+            addUserWindow.ShowDialog();
+            addUserWindow.Close();
         }
     }
 }

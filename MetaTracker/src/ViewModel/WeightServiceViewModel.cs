@@ -37,7 +37,7 @@ namespace MetaTracker.ViewModel
             }
         }
 
-        private void DoRefreshCommand(object paramter)
+        private void DoRefreshCommand(object parameter)
         {
             FetchWeight(true);
         }

@@ -121,7 +121,7 @@ namespace SQLiteDatabaseUtility.ViewModel
             {
                 CommandNumber++;
             }
-            TransverseHistory();
+            TraverseHistory();
         }
 
         #endregion
@@ -154,10 +154,10 @@ namespace SQLiteDatabaseUtility.ViewModel
             {
                 CommandNumber--;
             }
-            TransverseHistory();
+            TraverseHistory();
         }
 
-        private void TransverseHistory()
+        private void TraverseHistory()
         {
             // With an empty history CommandNumber is 0, which would be out of range, so nothing is
             // recalled.

@@ -98,7 +98,7 @@ namespace SQLiteDatabaseUtility.ViewModel
         private void DoHistoryUpCommand(object parameter)
         {
             CommandNumber++;
-            TransverseHistory();
+            TraverseHistory();
         }
 
         public ICommand HistoryDownCommand
@@ -114,10 +114,10 @@ namespace SQLiteDatabaseUtility.ViewModel
         private void DoHistoryDownCommand(object parameter)
         {
             CommandNumber--;
-            TransverseHistory();
+            TraverseHistory();
         }
 
-        private void TransverseHistory()
+        private void TraverseHistory()
         {
             // Stepping below the newest entry, or having no history, clears the prompt instead of
             // indexing out of range.
