@@ -12,8 +12,7 @@ namespace GUILib
         public static string GetPropertyName<T>(this Expression<Func<T>> propertyExpression)
         {
             var memberExpression = (propertyExpression.Body as MemberExpression);
-            var propertyName = memberExpression.Member.Name;
-            return propertyName;
+            return memberExpression.Member.Name;
         }
     }
 }

@@ -10,7 +10,7 @@ public class UsersDataContext: DataContext
 		: base(connectionString)
 	{
 	}
-	public UsersDataContext(string connection, System.Data. Linq.Mapping.MappingSource mappingSource)
+	public UsersDataContext(string connection, System.Data.Linq.Mapping.MappingSource mappingSource)
 		: base(connection, mappingSource)
 	{
 	}

@@ -36,8 +36,7 @@ namespace NetLib
 
       System.Diagnostics.Debug.WriteLine(signature);
       System.Diagnostics.Debug.WriteLine(normalizedUrl);
-      var resp = RESTProcessor.HttpPost(normalizedUrl, normalizedRequestParameters + "&oauth_signature=" + signature);
-      return resp;
+      return RESTProcessor.HttpPost(normalizedUrl, normalizedRequestParameters + "&oauth_signature=" + signature);
     }
 
     [Obsolete("Not Actually obsolete, but this should not yet be used")]
@@ -51,8 +50,7 @@ namespace NetLib
 
       var list = normalizedRequestParameters.Split('&').ToList();
       list.Add(string.Format("oauth_signature={0}", signature));
-      var resp = RESTProcessor.HttpPost(normalizedUrl, list, true);
-      return resp;
+      return RESTProcessor.HttpPost(normalizedUrl, list, true);
     }
 
     private static string SignedRequestGET(string parameters, string URL, string token = "", string tokenSecret = "")
@@ -65,8 +63,7 @@ namespace NetLib
 
       System.Diagnostics.Debug.WriteLine(signature);
       System.Diagnostics.Debug.WriteLine(normalizedUrl);
-      var resp = RESTProcessor.HttpGet(normalizedUrl + "?" + normalizedRequestParameters + "&oauth_signature=" + signature);
-      return resp;
+      return RESTProcessor.HttpGet(normalizedUrl + "?" + normalizedRequestParameters + "&oauth_signature=" + signature);
     }
     private static string SignedRequestGETWithHeader(string parameters, string URL, string token = "", string tokenSecret = "")
     {
@@ -83,8 +80,7 @@ namespace NetLib
 
       var list = normalizedRequestParameters.Split('&').ToList();
       list.Add(string.Format("oauth_signature={0}", signature));
-      var resp = RESTProcessor.HttpGet(normalizedUrl, list);
-      return resp;
+      return RESTProcessor.HttpGet(normalizedUrl, list);
     }
 
     #endregion
@@ -141,8 +137,7 @@ namespace NetLib
 
       /* JSON REQUEST */
       string parameters = "";
-      var result = SignedRequestGETWithHeader(parameters, url, accessToken, accessTokenSecret);
-      return result;
+      return SignedRequestGETWithHeader(parameters, url, accessToken, accessTokenSecret);
     }
 
     public static string GetTimeSeries(string accessToken, string accessTokenSecret, string resourcePath, bool useJSON = true)
@@ -152,9 +147,7 @@ namespace NetLib
 
       var url = string.Format("https://api.fitbit.com/{0}/user/{1}/{2}/date/{3}/1y.{4}", apiVersion, USER_ID, resourcePath, "today", useJSON ? "json" : "xml");
 
-      var result = SignedRequestGETWithHeader("", url, accessToken, accessTokenSecret);
-
-      return result;
+      return SignedRequestGETWithHeader("", url, accessToken, accessTokenSecret);
     }
 
     #region weight
@@ -172,9 +165,7 @@ namespace NetLib
       while (string.IsNullOrEmpty(results) && errorCount > 0);
 
       var data = JsonConvert.DeserializeObject<FitbitWeightTimeSeriesResults>(results);
-      var returnValue = data.BodyWeight.Select(x => new FitbitWeightResults(x.dateTime, x.value));
-
-      return returnValue;
+      return data.BodyWeight.Select(x => new FitbitWeightResults(x.dateTime, x.value));
     }
 
     #endregion
@@ -185,11 +176,9 @@ namespace NetLib
     {
       var results = GetTimeSeries(accessToken, accessTokenSecret, FOOD);
       var data = JsonConvert.DeserializeObject<FitbitFoodIntakeTimeSeriesResults>(results);
-      var returnValue = from x in data.FoodIntake
-                        where x.value != 0
-                        select new FitbitFoodIntakeResults(x.dateTime, x.value);
-
-      return returnValue;
+      return from x in data.FoodIntake
+             where x.value != 0
+             select new FitbitFoodIntakeResults(x.dateTime, x.value);
     }
     #endregion
 
@@ -198,11 +187,9 @@ namespace NetLib
       var results = GetTimeSeries(accessToken, accessTokenSecret, EXERCISE);
 
       var data = JsonConvert.DeserializeObject<FitbitExerciseTimeSeriesResults>(results);
-      var returnValue = from x in data.Exercise
-                        where x.value != 0
-                        select new FitbitExerciseResults(x.dateTime, x.value);
-
-      return returnValue;
+      return from x in data.Exercise
+             where x.value != 0
+             select new FitbitExerciseResults(x.dateTime, x.value);
     }
   }
 }

@@ -32,7 +32,7 @@ namespace NetLib
         {
             sb.Append(extras);
         }
-        byte[] bytes = ASCIIEncoding.UTF8.GetBytes(sb.ToString());
+        byte[] bytes = Encoding.UTF8.GetBytes(sb.ToString());
         req.ContentLength = bytes.Length;
         using (Stream st = req.GetRequestStream())
         {
@@ -50,8 +50,7 @@ namespace NetLib
       HttpWebRequest req = WebRequest.Create(new Uri(url)) as HttpWebRequest;
       req.Method = "POST";
       req.ContentType = "application/x-www-form-urlencoded";
-      string parameters = prebuiltParams;
-      byte[] bytes = ASCIIEncoding.UTF8.GetBytes(parameters);
+      byte[] bytes = Encoding.UTF8.GetBytes(prebuiltParams);
       req.ContentLength = bytes.Length;
       using (Stream st = req.GetRequestStream())
       {
@@ -104,7 +103,7 @@ namespace NetLib
       }
 
       req.Headers.Add("Authorization", sb.ToString());
-      byte[] bytes = ASCIIEncoding.UTF8.GetBytes(string.Empty);
+      byte[] bytes = Encoding.UTF8.GetBytes(string.Empty);
       req.ContentLength = bytes.Length;
       using (Stream st = req.GetRequestStream())
       {

@@ -28,8 +28,7 @@ namespace NetLib
       System.Diagnostics.Debug.WriteLine(signature);
       System.Diagnostics.Debug.WriteLine(normalizedUrl);
 
-      var resp = RESTProcessor.HttpGet(normalizedUrl + "?" + normalizedRequestParameters + "&oauth_signature=" + signature);
-      return resp;
+      return RESTProcessor.HttpGet(normalizedUrl + "?" + normalizedRequestParameters + "&oauth_signature=" + signature);
     }
 
     /// <summary>
@@ -157,9 +156,7 @@ namespace NetLib
       sb.Append(':');
       sb.Append(data.body.once);
 
-      var hash = MD5Hasher(sb.ToString());
-
-      return hash;
+      return MD5Hasher(sb.ToString());
     }
 
     /// <summary>

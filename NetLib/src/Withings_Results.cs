@@ -72,9 +72,7 @@ namespace NetLib
      public DateTime GimmeADateTime()
      {
        DateTime BigBang = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-       DateTime dt = BigBang.AddSeconds(date);
-       dt = dt.ToLocalTime();
-       return dt;
+       return BigBang.AddSeconds(date).ToLocalTime();
      }
   }
 

@@ -263,11 +263,9 @@ namespace SQLLib
                 if (!ConnectionIsValid)
                 {
                     ret.Append("    Failed to connect to: " + Connection.DataSource);
-                    ret.Append("");
                     ret.Append("\n");
                 } else {
                     ret.Append("    Connected to: " + Connection.DataSource);
-                    ret.Append("");
                     ret.Append("\n");
                 }
             }

@@ -10,7 +10,6 @@ using SQLLib;
 using System.Collections.ObjectModel;
 using System.Security;
 using System.Windows;
-using C = System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Runtime.InteropServices;
 using System.Windows.Controls;
@@ -19,7 +18,7 @@ using System.Data.SQLite;
 using System.Diagnostics;
 using System.Collections;
 using System.Configuration;
-using N = System.Net;
+using System.Net;
 
 namespace MetaTracker.Model
 {
@@ -158,7 +157,7 @@ namespace MetaTracker.Model
 		internal bool? RegisterWithingsWithPublicKey(string withingsUserID, string withingsPublicKey)
 		{
 			var response = WithingsFetcher.ConfirmWithingsUserExists(withingsUserID, withingsPublicKey);
-			if (response == null || (!response.GetValueOrDefault() && response != null))
+			if (response != true)
 			{
 				return response;
 			}
@@ -217,7 +216,7 @@ namespace MetaTracker.Model
 			}
 			string[] response;
 			try { response = NetLib.FitbitFetcher.GetAccessTokens(FitbitOAuthRequestToken, FitbitOAuthRequestTokenSecret, validation); }
-			catch (N.WebException) { return false; }
+			catch (WebException) { return false; }
 			CurrentUser.FitbitOauthToken = response[0].Split('=')[1];
 			CurrentUser.FitibtOauthSecret = response[1].Split('=')[1];
 			udc.SubmitChanges();
@@ -307,7 +306,7 @@ namespace MetaTracker.Model
 				else if (value == ServiceEnum.Withings) { CurrentUser.WeightService = "Withings"; }
 				else { CurrentUser.WeightService = "None"; }
 				WeightChangeMade = true;
-				UserHasWeight = (CurrentUser.WeightService == "None" ? false : true);
+				UserHasWeight = CurrentUser.WeightService != "None";
 				NotifyPropertyChanged("WeightService");
 				udc.SubmitChanges();
 			}
@@ -327,7 +326,7 @@ namespace MetaTracker.Model
 				else if (value == ServiceEnum.Fitbit) { CurrentUser.FoodIntakeService = "Fitbit"; }
 				else { CurrentUser.FoodIntakeService = "None"; }
 				FoodChangeMade = true;
-				UserHasFood = (CurrentUser.FoodIntakeService == "None" ? false : true);
+				UserHasFood = CurrentUser.FoodIntakeService != "None";
 				NotifyPropertyChanged("FoodIntakeService");
 				udc.SubmitChanges();
 			}
@@ -347,7 +346,7 @@ namespace MetaTracker.Model
 				else if (value == ServiceEnum.Fitbit) { CurrentUser.ExerciseService = "Fitbit"; }
 				else { CurrentUser.ExerciseService = "None"; }
 				ExerciseChangeMade = true;
-				UserHasExercise = (CurrentUser.ExerciseService == "None" ? false : true);
+				UserHasExercise = CurrentUser.ExerciseService != "None";
 				NotifyPropertyChanged("ExerciseService");
 				udc.SubmitChanges();
 			}
@@ -491,9 +490,9 @@ namespace MetaTracker.Model
 			NotifyPropertyChanged("WeightService");
 			NotifyPropertyChanged("FoodIntakeService");
 			NotifyPropertyChanged("ExerciseService");
-			UserHasWeight = (CurrentUser.WeightService == "None" ? false : true);
-			UserHasExercise = (CurrentUser.ExerciseService == "None" ? false : true);
-			UserHasFood = (CurrentUser.FoodIntakeService == "None" ? false : true);
+			UserHasWeight = CurrentUser.WeightService != "None";
+			UserHasExercise = CurrentUser.ExerciseService != "None";
+			UserHasFood = CurrentUser.FoodIntakeService != "None";
 		}
 		internal void Logoff()
 		{
@@ -525,7 +524,7 @@ namespace MetaTracker.Model
 
 			try
 			{
-				Users o = udc.Users.Single(x => x.UserName == NewUserName);
+				udc.Users.Single(x => x.UserName == NewUserName);
 				success = false;
 				return "That User Name is already taken";
 			}
@@ -636,7 +635,6 @@ namespace MetaTracker.Model
 			try
 			{
 				SHA1 sha1 = SHA1.Create();
-				ASCIIEncoding encoding = new ASCIIEncoding();
 				sha1.ComputeHash(Encoding.Default.GetBytes(wrappedpassword));
 				hash = Convert.ToBase64String(sha1.Hash);
 			}
@@ -689,9 +687,7 @@ namespace MetaTracker.Model
 			if (HasFitbit == false) { return false; }
 			if (WeightData.Count < 1 || forceUpdate || WeightChangeMade)
 			{
-				double now = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalDays;
-				IEnumerable<NetLib.FitbitWeightResults> temp = NetLib.FitbitFetcher.FetchWeight(CurrentUser.FitbitOauthToken, CurrentUser.FitibtOauthSecret, true);
-				WeightData = new ObservableCollection<IWeightResults>(temp);
+				WeightData = new ObservableCollection<IWeightResults>(NetLib.FitbitFetcher.FetchWeight(CurrentUser.FitbitOauthToken, CurrentUser.FitibtOauthSecret, true));
 				WeightChangeMade = false;
 				return true;
 			}
@@ -799,7 +795,7 @@ namespace MetaTracker.Model
 			{
 				DateTime endofweek = startOfWeek.AddDays(7);
 				WeeklyStats.Add(new WeeklyStatistics(startOfWeek,
-					WeightData.Where(x => x.Date >= startOfWeek && x.Date < endofweek).Select(y => (double)y.Weight),
+					WeightData.Where(x => x.Date >= startOfWeek && x.Date < endofweek).Select(y => y.Weight),
 					FoodData.Where(z => z.Date.Date >= startOfWeek && z.Date.Date < endofweek).Select(a => a.CaloriesEaten),
 					ExerciseData.Where(z => z.Date.Date >= startOfWeek && z.Date.Date < endofweek).Select(a => a.CaloriesBurned)));
 				startOfWeek = startOfWeek.AddDays(7);

@@ -54,7 +54,7 @@ namespace MetaTracker.ViewModel
 
         internal void InitializeData()
         {
-            bool? ret = FetchFoodIntake();
+            FetchFoodIntake();
         }
 
         /// <summary>

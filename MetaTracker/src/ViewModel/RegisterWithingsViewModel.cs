@@ -39,14 +39,14 @@ namespace MetaTracker.ViewModel {
             get {
                 // Cancel closes with a null result, unlike the true result after success.
                 // RequestClose needs a subscriber, or raising it throws.
-                return Commands.GetOrCreateCommand(() => this.CancelCommand, parameter => this.RequestClose(this, new DialogResultsEventArgs(null)), () => { return (true); });
+                return Commands.GetOrCreateCommand(() => this.CancelCommand, parameter => this.RequestClose(this, new DialogResultsEventArgs(null)), () => true);
             }
         }
 
         public ICommand RegisterWithingsCommand {
             get {
                 return Commands.GetOrCreateCommand(() => this.RegisterWithingsCommand, parameter => this.DoRegisterCommand(parameter),
-                    () => { return ((!string.IsNullOrEmpty(this.WithingsUserID)) && (!string.IsNullOrEmpty(this.WithingsPublicKey))); });
+                    () => !string.IsNullOrEmpty(this.WithingsUserID) && !string.IsNullOrEmpty(this.WithingsPublicKey));
             }
         }
 

@@ -35,7 +35,7 @@ namespace MetaTracker.ViewModel {
 
         public System.Windows.Input.ICommand ToggleLoginCommand {
             get {
-                return Commands.GetOrCreateCommand(() => this.ToggleLoginCommand, parameter => this.DoToggleLogin(parameter), () => { return (true); });
+                return Commands.GetOrCreateCommand(() => this.ToggleLoginCommand, parameter => this.DoToggleLogin(parameter), () => true);
             }
         }
 
@@ -57,7 +57,7 @@ namespace MetaTracker.ViewModel {
 
         public System.Windows.Input.ICommand ClearFieldsCommand {
             get {
-                return Commands.GetOrCreateCommand(() => this.ClearFieldsCommand, parameter => this.DoClearFields(parameter), () => { return (true); });
+                return Commands.GetOrCreateCommand(() => this.ClearFieldsCommand, parameter => this.DoClearFields(parameter), () => true);
             }
         }
 
@@ -71,7 +71,7 @@ namespace MetaTracker.ViewModel {
 
         public System.Windows.Input.ICommand AddNewUserCommand {
             get {
-                return Commands.GetOrCreateCommand(() => this.AddNewUserCommand, parameter => this.DoAddNewUserCommand(parameter), () => { return (true); });
+                return Commands.GetOrCreateCommand(() => this.AddNewUserCommand, parameter => this.DoAddNewUserCommand(parameter), () => true);
             }
         }
 

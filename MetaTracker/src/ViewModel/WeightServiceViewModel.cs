@@ -64,7 +64,7 @@ namespace MetaTracker.ViewModel
 
         internal void InitializeData()
         {
-            bool? result = FetchWeight();
+            FetchWeight();
         }
 
         /// <summary>
