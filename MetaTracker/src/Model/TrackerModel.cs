@@ -548,28 +548,18 @@ namespace MetaTracker.Model
 			WeightChangeMade = true;
 			if (service == ServiceEnum.Withings)
 			{
-				if (WeightService == ServiceEnum.Withings)
-				{
-					WeightService = ServiceEnum.None;
-				}
 				CurrentUser.WithingsUserID = "";
 				CurrentUser.WithingsPublicKey = "";
 				udc.SubmitChanges();
 			}
 			else if (service == ServiceEnum.FatSecret)
 			{
-				if (WeightService == ServiceEnum.FatSecret) { WeightService = ServiceEnum.None; }
-				if (FoodIntakeService == ServiceEnum.FatSecret) { FoodIntakeService = ServiceEnum.None; }
-				if (ExerciseService == ServiceEnum.FatSecret) { ExerciseService = ServiceEnum.None; }
 				CurrentUser.FatSecretOauthSecret = "";
 				CurrentUser.FatSecretOauthToken = "";
 				udc.SubmitChanges();
 			}
 			else if (service == ServiceEnum.Fitbit)
 			{
-				if (WeightService == ServiceEnum.Fitbit) { WeightService = ServiceEnum.None; }
-				if (FoodIntakeService == ServiceEnum.Fitbit) { FoodIntakeService = ServiceEnum.None; }
-				if (ExerciseService == ServiceEnum.Fitbit) { ExerciseService = ServiceEnum.None; }
 				CurrentUser.FitbitOauthToken = "";
 				CurrentUser.FitibtOauthSecret = "";
 				udc.SubmitChanges();
@@ -578,6 +568,10 @@ namespace MetaTracker.Model
 			{
 				return false;
 			}
+			// The choices that named the unlinked service fall back to None.
+			if (WeightService == service) { WeightService = ServiceEnum.None; }
+			if (FoodIntakeService == service) { FoodIntakeService = ServiceEnum.None; }
+			if (ExerciseService == service) { ExerciseService = ServiceEnum.None; }
 			NotifyPropertyChanged("HasWithings");
 			NotifyPropertyChanged("HasFitbit");
 			NotifyPropertyChanged("HasFatSecret");
